@@ -1,0 +1,229 @@
+using Android;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.Net;
+using Android.OS;
+using Android.Webkit;
+using Android.Widget;
+using Android.Views;
+using System;
+using Plugin.Connectivity;
+using System.IO;
+using Xamarin.Forms;
+using Java.IO;
+using System.Net;
+using System.Web;
+using System.Collections.Specialized;
+using System.Net.Http;
+using static Java.Net.Proxy;
+
+namespace DorteLor.Droid
+{
+    /// <summary>
+    /// LaunchMode SingleInstance keeps one activity, so the static _mainWebview and CookieString
+    /// always refer to this instance's portal page.
+    /// </summary>
+    [Activity(Label = "DorteLor", Icon = "@drawable/appIcon", Theme = "@style/MainTheme", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, LaunchMode = LaunchMode.SingleInstance)]
+    public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
+    {
+        string FileName;
+        static readonly string[] PermissionsLocation =
+        {
+            Manifest.Permission.ReadExternalStorage,
+            Manifest.Permission.WriteExternalStorage
+        };
+        HttpClient _client;
+        const int RequestLocationId = 0;
+        public static Android.Webkit.WebView _mainWebview { get; set; }
+        public static string CookieString { get; set; }
+        protected override void OnCreate(Bundle bundle)
+        {
+            TabLayoutResource = Resource.Layout.Tabbar;
+            ToolbarResource = Resource.Layout.Toolbar;
+
+            base.OnCreate(bundle);
+            Xamarin.Forms.Forms.Init(this, bundle);
+            LoadApplication(new App());
+
+            Window.SetFlags(WindowManagerFlags.KeepScreenOn, WindowManagerFlags.KeepScreenOn);
+            Window.SetSoftInputMode(SoftInput.AdjustResize);
+        }
+
+        public async void DoScan(Context context, Android.Webkit.WebView webview)
+        {
+            var scanner = new ZXing.Mobile.MobileBarcodeScanner();
+            var result = await scanner.Scan(context, ZXing.Mobile.MobileBarcodeScanningOptions.Default);
+            if (result != null)
+            {
+                // Backslashes are escaped before quotes so the quote's added backslash is not
+                // doubled; a scan of it's becomes it\'s inside the single-quoted JS argument.
+                var text = result.ToString().Replace("\\", "\\\\").Replace("'", "\\'");
+                // LoadUrl must run on the UI thread because the await may resume elsewhere. A null
+                // result means the scan was cancelled and nothing is sent.
+                RunOnUiThread(() => webview.LoadUrl("javascript:SetBarcode('" + text + "');"));
+            }
+        }
+        public void Download(string file, string filename)
+        {
+            WebClient client = new WebClient();
+            System.Uri path = new System.Uri(Settings.LastUsedServer + "/api/Company/Download");
+            var parameters = new NameValueCollection();
+            parameters.Add("FileName", file);
+            // The collection already holds the original value, so decoding here does not change
+            // what the server receives.
+            file = HttpUtility.UrlDecode(file);
+            // Kept in a field because the completion handler has no other access to the target
+            // name; a second download before completion overwrites it.
+            FileName = filename;
+
+            // Below API 23 storage permission is granted at install time, so no runtime check
+            // applies.
+            if ((int)Build.VERSION.SdkInt < 23)
+            {
+                client.UploadValuesAsync(path, parameters);
+                client.UploadValuesCompleted += new UploadValuesCompletedEventHandler(client_UploadValuesCompleted);
+            }
+            else
+            {
+                if (CheckSelfPermission(Manifest.Permission.WriteExternalStorage) == (int)Permission.Granted)
+                {
+                    client.UploadValuesAsync(path, parameters);
+                    client.UploadValuesCompleted += new UploadValuesCompletedEventHandler(client_UploadValuesCompleted);
+                }
+                else
+                {
+                    Toast.MakeText(this, "You must first allow permision to access your storage to be able to download. Please try again.", ToastLength.Long).Show();
+                }
+                // Permission is requested even when already granted; if it was missing, the user
+                // must start the download again after allowing it.
+                RequestPermissions(PermissionsLocation, RequestLocationId);
+            }
+        }
+        void client_UploadValuesCompleted(object sender, UploadValuesCompletedEventArgs e)
+        {
+            try
+            {
+                var root = Android.OS.Environment.ExternalStorageDirectory.AbsoluteFile + "/PDR";
+                // e.Result throws if the request failed or was cancelled, which the catch also
+                // reports.
+                byte[] data = e.Result;
+                // The trailing separator makes the prefix test exact, so a sibling folder such as
+                // PDRX cannot pass as inside PDR.
+                string rootFull = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                string path1 = Path.GetFullPath(Path.Combine(rootFull, FileName));
+                // Rejects names like ../x that resolve outside the PDR folder; the exception lands
+                // in the catch and appears as a toast.
+                if (!path1.StartsWith(rootFull, StringComparison.Ordinal))
+                {
+                    throw new UnauthorizedAccessException("Invalid file name.");
+                }
+                bool exists = System.IO.Directory.Exists(root);
+                if (!exists)
+                {
+                    System.IO.Directory.CreateDirectory(root);
+                }
+                System.IO.File.WriteAllBytes(path1, data);
+                Java.IO.File pdfFile = new Java.IO.File(path1);
+                Android.Net.Uri filepath = Android.Net.Uri.FromFile(pdfFile);
+                Intent intent = new Intent(Intent.ActionView);
+                // The wildcard MIME type lets the chooser offer any app that claims application
+                // content.
+                intent.SetDataAndType(filepath, "application/*");
+                StartActivity(Intent.CreateChooser(intent, "Choose an Application:"));
+
+            }
+            catch (Exception ex)
+            {
+                Toast.MakeText(this, ex.Message.ToString(), ToastLength.Long).Show();
+            }
+
+        }
+        public override void OnBackPressed()
+        {
+            // Order matters: the portal login check comes first, then the offline page, then the
+            // applications list, which alone falls through to default back handling.
+            string URL = _mainWebview.Url.ToLower();
+            if (URL.Contains("webportal"))
+            {
+                if (URL.Contains("login"))
+                {
+                    MessagingCenter.Send<App, string>((App)Xamarin.Forms.Application.Current, "backtoserverlist", null);
+                }
+                else
+                {
+                    _mainWebview.EvaluateJavascript("javascript:BackPressedFromNative();", null);
+                    return;
+                }
+            }
+            else
+            {
+                if (_mainWebview.Title.ToString() == "Webpage not available")
+                {
+                    MessagingCenter.Send<App, string>((App)Xamarin.Forms.Application.Current, "backtoserverlist", null);
+                }
+                else
+                {
+                    if (URL.Contains("applications"))
+                    {
+                        base.OnBackPressed();
+                    }
+                    else
+                    {
+                        if (URL.Contains("eproduction"))
+                        {
+                            _mainWebview.EvaluateJavascript("javascript:BackPressed();", null);
+                            return;
+                        }
+                        RunOnUiThread(() =>
+                        {
+                            _mainWebview.Settings.SetAppCacheEnabled(true);
+                            _mainWebview.SetWebChromeClient(new MyWebChromeClient(this));
+                            // The page's return value is passed through alert so
+                            // MyWebChromeClient.OnJsAlert can carry it to ProceedBackPressed.
+                            _mainWebview.EvaluateJavascript("javascript:alert(LordaTra.GALBETRO.App.GoBackFromNativeApp())", null);
+                        });
+                    }
+                }
+            }
+        }
+        protected override async void OnPause()
+        {
+            base.OnPause();
+
+
+
+        }
+        protected override void OnStop()
+        {
+            // Runs before base.OnStop so the page and the ServerCall service learn that the app
+            // left the foreground.
+            _mainWebview.EvaluateJavascript("javascript:alertSessionTimeout();", null);
+            var intent = new Intent(this, typeof(ServerCall));
+            StartService(intent);
+            base.OnStop();
+
+        }
+        protected override void OnResume()
+        {
+            base.OnResume();
+        }
+        public void ProceedBackPressed(int val)
+        {
+            // -1 - Quit
+            if (val == -1)
+            {
+                AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(this);
+                alert.SetMessage("Are you sure you want to quit?");
+                alert.SetNeutralButton("Yes", (caller, args) =>
+                {
+                    Finish();
+                });
+                alert.SetNegativeButton("No", (caller, args) =>
+                {
+                });
+                alert.Show();
+            }
+        }
+    }
+}
