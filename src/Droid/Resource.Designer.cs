@@ -3,6 +3,18 @@
 namespace DorteLor.Droid {
     public partial class Resource {
         /// <summary>
+        /// Resource file that is stored under the Resources/layout folder.
+        /// </summary>
+        public class Layout {
+            public const int Tabbar=2130903040;
+            public const int Toolbar=2130903041;
+            static Layout() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            private Layout() {
+            }
+        }
+        /// <summary>
         /// Resource file that is stored under the Resources/xml folder.
         /// </summary>
         public class Xml {

@@ -1,5 +1,3 @@
-using local.Model;
-using local.Platform;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;

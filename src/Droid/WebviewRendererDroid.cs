@@ -4,9 +4,10 @@ using Xamarin.Forms.Platform.Android;
 using Android.Content;
 using Android.Webkit;
 using Java.Interop;
-using Java.Security;
 using DorteLor.Droid;
 using WebView = Android.Webkit.WebView;
+
+[assembly: ExportRenderer(typeof(DorteLor.CustomWebView), typeof(DorteLor.WebviewRendererDroid))]
 
 namespace DorteLor
 {
