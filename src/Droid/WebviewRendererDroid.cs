@@ -263,7 +263,7 @@ namespace DorteLor
                 }
                 if (Settings.UseWebPortal == "true")
                 {
-                    if(CookieManager.Instance.GetCookie(Settings.Environment).ToString() != "")
+                    if(!string.IsNullOrEmpty(CookieManager.Instance.GetCookie(Settings.Environment)))
                     {
                         string[] cookies = CookieManager.Instance.GetCookie(Settings.Environment).ToString().Split(";");
 
