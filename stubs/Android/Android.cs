@@ -222,10 +222,7 @@ namespace Android.App
 
     public abstract class IntentService : Service
     {
-        /// <summary>The worker of the last start, so that a host can wait for it.</summary>
-        public Task Worker { get; private set; }
-
-        public override void OnStart(Intent intent, int startId) => Worker = Task.Run(() => OnHandleIntent(intent));
+        public override void OnStart(Intent intent, int startId) => Task.Run(() => OnHandleIntent(intent));
 
         protected abstract void OnHandleIntent(Intent intent);
     }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Android.App;
-using Android.Content;
 using Android.Print;
 using Android.Webkit;
 using Android.Widget;
