@@ -168,6 +168,9 @@ namespace DorteLor
         public static Task<string> ServerDialog(INavigation navigation)
         {
             var tcs = new TaskCompletionSource<string>();
+            // Set by the first tap on Ok or Cancel; a second tap before the modal is gone does
+            // nothing.
+            bool answered = false;
 
             var titlelbl = new Label
             {
@@ -200,6 +203,8 @@ namespace DorteLor
             // dialog gone. The text is saved even if empty.
             OkButton.Clicked += async (s, e) =>
             {
+                if (answered) return;
+                answered = true;
                 var result = txtInput.Text;
                 // close the modal
                 await navigation.PopModalAsync();
@@ -218,6 +223,8 @@ namespace DorteLor
             };
             CancelButton.Clicked += async (s, e) =>
             {
+                if (answered) return;
+                answered = true;
                 // close the modal
                 await navigation.PopModalAsync();
                 // return the string

@@ -18,13 +18,20 @@ namespace DorteLor
             string webPortalIndexHtml = environment.Url + "/WebPortal/index.html";
             using (var client = new HttpClient())
             {
-
-              
-                var response = client.GetAsync(webPortalIndexHtml).Result;
-                if (response.IsSuccessStatusCode)
+                // A request that fails counts as no web portal, so the mobile page shows the
+                // failure.
+                HttpResponseMessage response = null;
+                try
+                {
+                    response = await client.GetAsync(webPortalIndexHtml);
+                }
+                catch (Exception)
+                {
+                }
+                if (response != null && response.IsSuccessStatusCode)
                 {
                     Settings.UseWebPortal = "true";
-                    MainPage_Webview.Source = environment.Url + "/webportal/index.html";
+                    MainPage_Webview.Source = webPortalIndexHtml;
                 }
                 else
                 {

@@ -59,9 +59,10 @@ namespace DorteLor.Droid
                 // Backslashes are escaped before quotes so the quote's added backslash is not
                 // doubled; a scan of it's becomes it\'s inside the single-quoted JS argument.
                 var text = result.ToString().Replace("\\", "\\\\").Replace("'", "\\'");
-                // LoadUrl must run on the UI thread because the await may resume elsewhere. A null
-                // result means the scan was cancelled and nothing is sent.
-                RunOnUiThread(() => webview.LoadUrl("javascript:SetBarcode('" + text + "');"));
+                // EvaluateJavascript runs the script as it is, where LoadUrl would decode percent
+                // escapes in the text first. It must run on the UI thread because the await may
+                // resume elsewhere. A null result means the scan was cancelled and nothing is sent.
+                RunOnUiThread(() => webview.EvaluateJavascript("javascript:SetBarcode('" + text + "');", null));
             }
         }
         public void Download(string file, string filename)
@@ -73,22 +74,22 @@ namespace DorteLor.Droid
             // The collection already holds the original value, so decoding here does not change
             // what the server receives.
             file = HttpUtility.UrlDecode(file);
-            // Kept in a field because the completion handler has no other access to the target
-            // name; a second download before completion overwrites it.
+            // Handed to the request as its user token, so each completion saves under its own
+            // name even when a second download starts before the first one ends.
             FileName = filename;
 
             // Below API 23 storage permission is granted at install time, so no runtime check
             // applies.
             if ((int)Build.VERSION.SdkInt < 23)
             {
-                client.UploadValuesAsync(path, parameters);
+                client.UploadValuesAsync(path, "POST", parameters, FileName);
                 client.UploadValuesCompleted += new UploadValuesCompletedEventHandler(client_UploadValuesCompleted);
             }
             else
             {
                 if (CheckSelfPermission(Manifest.Permission.WriteExternalStorage) == (int)Permission.Granted)
                 {
-                    client.UploadValuesAsync(path, parameters);
+                    client.UploadValuesAsync(path, "POST", parameters, FileName);
                     client.UploadValuesCompleted += new UploadValuesCompletedEventHandler(client_UploadValuesCompleted);
                 }
                 else
@@ -111,7 +112,7 @@ namespace DorteLor.Droid
                 // The trailing separator makes the prefix test exact, so a sibling folder such as
                 // PDRX cannot pass as inside PDR.
                 string rootFull = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-                string path1 = Path.GetFullPath(Path.Combine(rootFull, FileName));
+                string path1 = Path.GetFullPath(Path.Combine(rootFull, (string)e.UserState));
                 // Rejects names like ../x that resolve outside the PDR folder; the exception lands
                 // in the catch and appears as a toast.
                 if (!path1.StartsWith(rootFull, StringComparison.Ordinal))
@@ -141,8 +142,14 @@ namespace DorteLor.Droid
         }
         public override void OnBackPressed()
         {
+            // Before any page has loaded in a web view, back works as on any other screen.
+            if (_mainWebview?.Url == null)
+            {
+                base.OnBackPressed();
+                return;
+            }
             // Order matters: the portal login check comes first, then the offline page, then the
-            // applications list, which alone falls through to default back handling.
+            // applications list, which alone of these falls through to default back handling.
             string URL = _mainWebview.Url.ToLower();
             if (URL.Contains("webportal"))
             {
@@ -197,8 +204,8 @@ namespace DorteLor.Droid
         protected override void OnStop()
         {
             // Runs before base.OnStop so the page and the ServerCall service learn that the app
-            // left the foreground.
-            _mainWebview.EvaluateJavascript("javascript:alertSessionTimeout();", null);
+            // left the foreground; before any page has opened a web view only the service does.
+            _mainWebview?.EvaluateJavascript("javascript:alertSessionTimeout();", null);
             var intent = new Intent(this, typeof(ServerCall));
             StartService(intent);
             base.OnStop();

@@ -15,10 +15,11 @@ namespace DorteLor.Droid
 
         public override bool OnJsAlert(WebView view, string url, string message, JsResult result)
         {
+            // Only a number within Int16 range carries the page's back press answer; any other
+            // alert gets the web view's own dialog.
+            if (!short.TryParse(message, out short x)) return base.OnJsAlert(view, url, message, result);
             // Confirm releases the page's blocked alert call before the native handling runs.
             result.Confirm();
-            // The alert text must be a number within Int16 range; anything else throws here.
-            int x = Convert.ToInt16(message);
             ((MainActivity)mContext).ProceedBackPressed(x);
             return true;
         }

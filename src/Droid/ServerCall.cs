@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -20,19 +21,26 @@ namespace DorteLor.Droid
             base.OnStart(intent, startId);
         }
 
-        // the intent will call back here
+        // the intent will call back here; it waits for the kick, so the service stays up until the
+        // request ends, and a kick that fails before it is sent is dropped as one that fails to send.
         protected override void OnHandleIntent(Android.Content.Intent intent)
         {
-            Kick();
+            try
+            {
+                Kick().Wait();
+            }
+            catch (AggregateException)
+            {
+            }
         }
 
-        protected async void Kick()
+        protected async Task Kick()
         { 
             string objuser = JsonConvert.SerializeObject(clientEnvironmentInfo);
             string baseaddress = Settings.Environment;
             // Settings.Environment must hold an absolute URI; anything else throws here, before
-            // the try.
-            var httpClient = new HttpClient { BaseAddress = new Uri(baseaddress) };
+            // the try, and OnHandleIntent drops the kick.
+            using var httpClient = new HttpClient { BaseAddress = new Uri(baseaddress) };
             httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             httpClient.Timeout = TimeSpan.FromSeconds(100);
 
@@ -49,12 +57,12 @@ namespace DorteLor.Droid
             }
 
             // clientEnvironmentInfo and its Credentials must be set before the service starts;
-            // this runs outside the try, so a null fails here uncaught.
+            // this runs outside the try, so a null fails here and OnHandleIntent drops the kick.
             request.Headers.Add("sesKey", clientEnvironmentInfo.Credentials.SessionID);
             request.Headers.Add("devType", "Android");
             try
             {
-                await httpClient.SendAsync(request);
+                using var response = await httpClient.SendAsync(request);
             }
             catch (Exception ex)
             {

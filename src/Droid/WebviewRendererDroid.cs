@@ -73,7 +73,7 @@ namespace DorteLor
 
                 Control.Settings.DomStorageEnabled = true;
 
-                if (Control.Url.Contains("PrintVersion.html"))
+                if (Control.Url != null && Control.Url.Contains("PrintVersion.html"))
                 {
                     Control.Settings.UseWideViewPort = true;
                     Control.Settings.LoadWithOverviewMode = true;

@@ -81,11 +81,12 @@ namespace Android.Webkit
         public void AddJavascriptInterface(Java.Lang.Object obj, string name) => JavascriptInterfaces[name] = obj;
         public void RemoveJavascriptInterface(string name) => JavascriptInterfaces.Remove(name);
 
+        /// <summary>A javascript: URL runs its script with the percent escapes decoded.</summary>
         public void LoadUrl(string url)
         {
             if (url.StartsWith("javascript:"))
             {
-                Scripts.Enqueue(url);
+                Scripts.Enqueue(Uri.UnescapeDataString(url));
                 return;
             }
             try

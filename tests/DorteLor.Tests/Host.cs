@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -22,6 +23,34 @@ namespace DorteLor.Tests
     static class Host
     {
         public static readonly List<string> Alerts = new List<string>();
+
+        /// <summary>
+        /// The device's one UI thread: what the app posts to it (await continuations, WebClient
+        /// events, errors of async void methods) runs when a test waits in Until.
+        /// </summary>
+        sealed class UiThread : SynchronizationContext
+        {
+            public readonly ConcurrentQueue<(SendOrPostCallback Callback, object State)> Posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
+
+            public override void Post(SendOrPostCallback d, object state) => Posted.Enqueue((d, state));
+        }
+
+        static readonly UiThread Ui = new UiThread();
+
+        /// <summary>Runs what was posted to the UI thread until the condition holds.</summary>
+        public static void Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                while (Ui.Posted.TryDequeue(out var posted)) posted.Callback(posted.State);
+                if (condition()) return;
+                Thread.Sleep(50);
+            }
+            Assert.True(condition());
+        }
+
+        /// <summary>Waits until the main page's web view has loaded its first page.</summary>
+        public static void PageLoaded() => Until(() => MainActivity._mainWebview.Scripts.Contains("localStorage.getItem('StartupSetting')"));
 
         [ModuleInitializer]
         internal static void KeepFilesInTemp()
@@ -53,8 +82,10 @@ namespace DorteLor.Tests
 
         public static MainActivity Start(string savedServer)
         {
-            // Continuations run at once, as on the one UI thread of the device.
-            SynchronizationContext.SetSynchronizationContext(null);
+            SynchronizationContext.SetSynchronizationContext(Ui);
+            Ui.Posted.Clear();
+            // A new process: no page has opened a web view yet.
+            MainActivity._mainWebview = null;
             GC.Collect();
             GC.WaitForPendingFinalizers();
             Settings.LastUsedServer = savedServer;

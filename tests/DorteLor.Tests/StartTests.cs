@@ -20,11 +20,42 @@ namespace DorteLor.Tests
             Host.Find<ListView>(Host.EnvironmentList).SelectedItem = list[1];
 
             Assert.IsType<MainPage>(Host.TopModal);
+            Host.PageLoaded();
             Assert.Equal(server.Url + "/tcmportal/Test/Mobile/index.html", MainActivity._mainWebview.Url);
         }
 
+        [Fact]
+        public void EnvironmentWhoseServerIsDownOpensThePageNotAvailable()
+        {
+            string down;
+            using (var stopped = Host.Serve()) down = stopped.Url;
+            using var server = Host.Serve("Live", "Test");
+            var activity = Host.Start(server.Url);
+            var list = (List<Environment>)Host.EnvironmentList.BindingContext;
+            list[0].Url = down + "/tcmportal/Live";
+
+            Host.Find<ListView>(Host.EnvironmentList).SelectedItem = list[0];
+
+            Host.PageLoaded();
+            Assert.Equal(("false", "Webpage not available"), (Settings.UseWebPortal, MainActivity._mainWebview.Title));
+            activity.OnBackPressed();
+            Assert.Null(Host.TopModal);
+        }
+
+        [Fact]
+        public void LeavingOrGoingBackOnTheListBeforeAnyPage()
+        {
+            using var server = Host.Serve("Live", "Test");
+            var activity = Host.Start(server.Url);
+
+            activity.Stop();
+            activity.OnBackPressed();
+
+            Assert.True(activity.IsFinishing);
+        }
+
         [Theory]
-        [InlineData("Live", "true", "/tcmportal/Live/webportal/index.html")]
+        [InlineData("Live", "true", "/tcmportal/Live/WebPortal/index.html")]
         [InlineData("Test", "false", "/tcmportal/Test/Mobile/index.html")]
         public void ServerWithOneEnvironmentOpensItDirectly(string environment, string useWebPortal, string page)
         {
@@ -32,6 +63,7 @@ namespace DorteLor.Tests
             Host.Start(server.Url);
 
             Assert.IsType<MainPage>(Host.TopModal);
+            Host.PageLoaded();
             Assert.Equal(server.Url, Settings.Environment);
             Assert.Equal(useWebPortal, Settings.UseWebPortal);
             Assert.Equal(server.Url + page, MainActivity._mainWebview.Url);
@@ -42,9 +74,12 @@ namespace DorteLor.Tests
         {
             using var server = Host.Serve("Live", "Test");
             Host.Start("");
-            Assert.Equal("", Host.Find<Entry>(Host.TopModal).Text);
+            var dialog = Host.TopModal;
+            Assert.Equal("", Host.Find<Entry>(dialog).Text);
 
             Host.AnswerServerDialog(server.Url);
+            Host.Tap(Host.Find<Button>(dialog));
+            Host.Until(() => true);
 
             Assert.Equal(server.Url, Settings.LastUsedServer);
             var list = (List<Environment>)Host.EnvironmentList.BindingContext;

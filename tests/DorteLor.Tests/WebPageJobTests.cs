@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Android.App;
 using Android.Print;
 using Android.Webkit;
@@ -25,15 +23,10 @@ namespace DorteLor.Tests
         static MainActivity Open(ErpServer server)
         {
             var activity = Host.Start(server.Url);
+            Host.PageLoaded();
             Toast.Shown.Clear();
             Assert.IsType<MainPage>(Host.TopModal);
             return activity;
-        }
-
-        static void Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(50);
-            Assert.True(condition());
         }
 
         [Fact]
@@ -127,19 +120,19 @@ namespace DorteLor.Tests
             Assert.StartsWith("You must first allow", Assert.Single(Toast.Shown));
 
             CSharp.Download("report.txt", "report.txt");
-            Until(() => activity.StartedActivities.Count == 1);
+            Host.Until(() => activity.StartedActivities.Count == 1);
             var chooser = activity.StartedActivities[0];
             Assert.Equal(("Choose an Application:", "application/*"), (chooser.Title, chooser.Target.Type));
             Assert.Equal("file://" + Path.Combine(pdr, "report.txt"), chooser.Target.Data.ToString());
             Assert.Equal("Delivery note 1001\n", File.ReadAllText(Path.Combine(pdr, "report.txt")));
 
             CSharp.Download("report.txt", "../escaped.txt");
-            Until(() => Toast.Shown.Count == 2);
+            Host.Until(() => Toast.Shown.Count == 2);
             Assert.Equal("Invalid file name.", Toast.Shown.Last());
             Assert.False(File.Exists(Path.Combine(pdr, "..", "escaped.txt")));
 
             CSharp.Download("missing.txt", "missing.txt");
-            Until(() => Toast.Shown.Count == 3);
+            Host.Until(() => Toast.Shown.Count == 3);
             Assert.False(File.Exists(Path.Combine(pdr, "missing.txt")));
             Assert.Single(activity.StartedActivities);
         }
@@ -154,6 +147,9 @@ namespace DorteLor.Tests
                 ZXing.Mobile.MobileBarcodeScanner.CameraText = @"it's a\b";
                 CSharp.Barcode();
                 Assert.Equal(@"javascript:SetBarcode('it\'s a\\b');", Page.Scripts.Last());
+                ZXing.Mobile.MobileBarcodeScanner.CameraText = "O%27Neil";
+                CSharp.Barcode();
+                Assert.Equal("javascript:SetBarcode('O%27Neil');", Page.Scripts.Last());
 
                 ZXing.Mobile.MobileBarcodeScanner.CameraText = null;
                 int scripts = Page.Scripts.Count;
@@ -194,6 +190,8 @@ namespace DorteLor.Tests
             activity.OnBackPressed();
 
             Assert.Equal("javascript:alert(LordaTra.GALBETRO.App.GoBackFromNativeApp())", Page.Scripts.Last());
+            Assert.False(Page.WebChromeClient.OnJsAlert(Page, Page.Url, "Saved", new JsResult()));
+            Assert.Empty(AlertDialog.Shown);
             Assert.True(Page.WebChromeClient.OnJsAlert(Page, Page.Url, "-1", new JsResult()));
             AlertDialog.Shown.TryDequeue(out var dialog);
             Assert.Equal("Are you sure you want to quit?", dialog.Message);
@@ -215,7 +213,7 @@ namespace DorteLor.Tests
             activity.Stop();
 
             Assert.Equal("javascript:alertSessionTimeout();", Page.Scripts.Last());
-            Until(() => server.EndedSessions.Count == 1);
+            Host.Until(() => server.EndedSessions.Count == 1);
             Assert.Equal(new Kick("S-17", "Android", method), server.EndedSessions.Single());
         }
     }
