@@ -78,6 +78,7 @@ namespace DorteLor.Tests
             Assert.Equal("", Host.Find<Entry>(dialog).Text);
 
             Host.AnswerServerDialog(server.Url);
+            // A second tap on Ok; anything it posts to the UI thread runs here.
             Host.Tap(Host.Find<Button>(dialog));
             Host.Until(() => true);
 
