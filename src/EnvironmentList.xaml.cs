@@ -45,27 +45,27 @@ namespace DorteLor
             else
             {
                 string url = Settings.LastUsedServer;
-                List<Environment> s = svc.GetServerEnvironment(url);
+                List<Environment> environments = svc.GetServerEnvironment(url);
                 // GetServerEnvironment always returns at least one entry: either the parsed list
-                // or a single error entry, so s[0] carries any error.
-                if (s[0].errType != 0)
+                // or a single error entry, so environments[0] carries any error.
+                if (environments[0].errType != 0)
                 {
                     ServerIssue = true;
-                    ErrorType = s[0].errType;
-                    ErrorMsg = s[0].Description;
+                    ErrorType = environments[0].errType;
+                    ErrorMsg = environments[0].Description;
                     return;
                 }
 
-                // A server returning zero environments would make s[0] above throw, so the list
-                // always has one or more items here.
-                if (s.Count > 1) //Show environment list if more than one value
+                // A server returning zero environments would make environments[0] above throw, so
+                // the list always has one or more items here.
+                if (environments.Count > 1) //Show environment list if more than one value
                 {
                     ServerIssue = false;
-                    BindingContext = s;
+                    BindingContext = environments;
                 }
                 else
                 {
-                    GoDirect(s[0]); //Go direct if only one value in environment list
+                    GoDirect(environments[0]); //Go direct if only one value in environment list
                 }
             }
         }
@@ -136,27 +136,27 @@ namespace DorteLor
                 // unchanged.
                 if (url != null && url != "") //If it does have a url
                 {
-                    List<Environment> s = svc.GetServerEnvironment(url);
-                    if (s[0].errType == 1)
+                    List<Environment> environments = svc.GetServerEnvironment(url);
+                    if (environments[0].errType == 1)
                     {
                         await DisplayAlert("LordaTra ERP", "Cannot connect to network", "OK");
                         ServerIssue = false;
                     }
-                    else if (s[0].errType == 2)
+                    else if (environments[0].errType == 2)
                     {
                         await DisplayAlert("LordaTra ERP", "Invalid URL", "OK");
                         ServerIssue = false;
                     }
 
-                    else if (s[0].errType == -1)
+                    else if (environments[0].errType == -1)
                     {
-                        await DisplayAlert("LordaTra ERP", s[0].Description, "OK");
+                        await DisplayAlert("LordaTra ERP", environments[0].Description, "OK");
                         ServerIssue = false;
                     }
-                    else if (s.Count > 1) BindingContext = s; //Show environment list if more than one value
+                    else if (environments.Count > 1) BindingContext = environments; //Show environment list if more than one value
                     else
                     {
-                        GoDirect(s[0]); //Go direct if only one value in environment list
+                        GoDirect(environments[0]); //Go direct if only one value in environment list
                     }
                 }
         }

@@ -9,10 +9,10 @@ namespace DorteLor
         /// <summary>
         /// The page is expected to be shown modally, since Close pops a modal page.
         /// </summary>
-        public HelpView(string helpnUrl)
+        public HelpView(string helpUrl)
         {
             InitializeComponent();
-            HelpPage_Webview.Source = helpnUrl;
+            HelpPage_Webview.Source = helpUrl;
         }
 
         private async void Handle_Close(object sender, EventArgs e)

@@ -16,13 +16,13 @@ namespace DorteLor
     #region Setting Constants
 
     private const string LocalCredentialsKey = "localcredentials_key"; 
-    private static readonly string LocalCredentials = string.Empty;
+    private static readonly string LocalCredentialsDefault = string.Empty;
 
     private const string SelectedEnvironmentKey = "selectedenvironment_key";
-    private static readonly string SelectedEnvironment = string.Empty;
+    private static readonly string SelectedEnvironmentDefault = string.Empty;
 
     private const string UsedWebPortalKey = "usedwebportal_key";
-    private static readonly string UsedWebPortal = string.Empty;
+    private static readonly string UsedWebPortalDefault = string.Empty;
 
     #endregion
 
@@ -55,7 +55,7 @@ namespace DorteLor
     {
       get
       {
-        return AppSettings.GetValueOrDefault(LocalCredentialsKey, LocalCredentials);
+        return AppSettings.GetValueOrDefault(LocalCredentialsKey, LocalCredentialsDefault);
       }
       set
       {
@@ -67,7 +67,7 @@ namespace DorteLor
     {
       get
       {
-        return AppSettings.GetValueOrDefault(SelectedEnvironmentKey, SelectedEnvironment);
+        return AppSettings.GetValueOrDefault(SelectedEnvironmentKey, SelectedEnvironmentDefault);
       }
       set
       {
@@ -79,7 +79,7 @@ namespace DorteLor
     {
       get
       {
-        return AppSettings.GetValueOrDefault(UsedWebPortalKey, UsedWebPortal);
+        return AppSettings.GetValueOrDefault(UsedWebPortalKey, UsedWebPortalDefault);
       }
       set
       {

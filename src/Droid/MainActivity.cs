@@ -28,13 +28,13 @@ namespace DorteLor.Droid
     public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
         string FileName;
-        static readonly string[] PermissionsLocation =
+        static readonly string[] PermissionsStorage =
         {
             Manifest.Permission.ReadExternalStorage,
             Manifest.Permission.WriteExternalStorage
         };
         HttpClient _client;
-        const int RequestLocationId = 0;
+        const int RequestStorageId = 0;
         public static Android.Webkit.WebView _mainWebview { get; set; }
         public static string CookieString { get; set; }
         protected override void OnCreate(Bundle bundle)
@@ -98,7 +98,7 @@ namespace DorteLor.Droid
                 }
                 // Permission is requested even when already granted; if it was missing, the user
                 // must start the download again after allowing it.
-                RequestPermissions(PermissionsLocation, RequestLocationId);
+                RequestPermissions(PermissionsStorage, RequestStorageId);
             }
         }
         void client_UploadValuesCompleted(object sender, UploadValuesCompletedEventArgs e)
@@ -112,10 +112,10 @@ namespace DorteLor.Droid
                 // The trailing separator makes the prefix test exact, so a sibling folder such as
                 // PDRX cannot pass as inside PDR.
                 string rootFull = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-                string path1 = Path.GetFullPath(Path.Combine(rootFull, (string)e.UserState));
+                string fullPath = Path.GetFullPath(Path.Combine(rootFull, (string)e.UserState));
                 // Rejects names like ../x that resolve outside the PDR folder; the exception lands
                 // in the catch and appears as a toast.
-                if (!path1.StartsWith(rootFull, StringComparison.Ordinal))
+                if (!fullPath.StartsWith(rootFull, StringComparison.Ordinal))
                 {
                     throw new UnauthorizedAccessException("Invalid file name.");
                 }
@@ -124,8 +124,8 @@ namespace DorteLor.Droid
                 {
                     System.IO.Directory.CreateDirectory(root);
                 }
-                System.IO.File.WriteAllBytes(path1, data);
-                Java.IO.File pdfFile = new Java.IO.File(path1);
+                System.IO.File.WriteAllBytes(fullPath, data);
+                Java.IO.File pdfFile = new Java.IO.File(fullPath);
                 Android.Net.Uri filepath = Android.Net.Uri.FromFile(pdfFile);
                 Intent intent = new Intent(Intent.ActionView);
                 // The wildcard MIME type lets the chooser offer any app that claims application
@@ -150,10 +150,10 @@ namespace DorteLor.Droid
             }
             // Order matters: the portal login check comes first, then the offline page, then the
             // applications list, which alone of these falls through to default back handling.
-            string URL = _mainWebview.Url.ToLower();
-            if (URL.Contains("webportal"))
+            string url = _mainWebview.Url.ToLower();
+            if (url.Contains("webportal"))
             {
-                if (URL.Contains("login"))
+                if (url.Contains("login"))
                 {
                     MessagingCenter.Send<App, string>((App)Xamarin.Forms.Application.Current, "backtoserverlist", null);
                 }
@@ -171,13 +171,13 @@ namespace DorteLor.Droid
                 }
                 else
                 {
-                    if (URL.Contains("applications"))
+                    if (url.Contains("applications"))
                     {
                         base.OnBackPressed();
                     }
                     else
                     {
-                        if (URL.Contains("eproduction"))
+                        if (url.Contains("eproduction"))
                         {
                             _mainWebview.EvaluateJavascript("javascript:BackPressed();", null);
                             return;

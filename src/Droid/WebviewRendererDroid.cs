@@ -199,8 +199,8 @@ namespace DorteLor
 
             if (!value.Equals("null"))
             {
-                string[] test = value.ToString().Split(",");
-                foreach (string st in test)
+                string[] pairs = value.ToString().Split(",");
+                foreach (string st in pairs)
                 {
                     if (st.Contains("DomainId"))
                     {
@@ -297,8 +297,8 @@ namespace DorteLor
 
             if (!value.Equals("null"))
             {
-                string[] test = value.ToString().Split(",");
-                foreach (string st in test)
+                string[] pairs = value.ToString().Split(",");
+                foreach (string st in pairs)
                 {
                     if (st.Contains("DomainId"))
                     {
