@@ -9,7 +9,7 @@ namespace DorteLor
         public MainPage(Environment environment)
         {
             InitializeComponent();
-            Settings.Environment = environment.Url.Split("/tcmportal")[0].ToString();
+            Settings.Environment = environment.Url.Split("/tcmportal")[0];
             CheckWebPortal(environment);
         }
 

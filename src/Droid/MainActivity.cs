@@ -80,14 +80,14 @@ namespace DorteLor.Droid
 
             // Below API 23 storage permission is granted at install time, so no runtime check
             // applies.
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 client.UploadValuesAsync(path, "POST", parameters, FileName);
                 client.UploadValuesCompleted += new UploadValuesCompletedEventHandler(client_UploadValuesCompleted);
             }
             else
             {
-                if (CheckSelfPermission(Manifest.Permission.WriteExternalStorage) == (int)Permission.Granted)
+                if (CheckSelfPermission(Manifest.Permission.WriteExternalStorage) == Permission.Granted)
                 {
                     client.UploadValuesAsync(path, "POST", parameters, FileName);
                     client.UploadValuesCompleted += new UploadValuesCompletedEventHandler(client_UploadValuesCompleted);
@@ -136,7 +136,7 @@ namespace DorteLor.Droid
             }
             catch (Exception ex)
             {
-                Toast.MakeText(this, ex.Message.ToString(), ToastLength.Long).Show();
+                Toast.MakeText(this, ex.Message, ToastLength.Long).Show();
             }
 
         }

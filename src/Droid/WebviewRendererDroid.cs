@@ -178,7 +178,7 @@ namespace DorteLor
         {
             base.OnPageFinished(view, url);
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Kitkat)
             {
                 view.EvaluateJavascript(_javascript, null);
             }
@@ -265,12 +265,12 @@ namespace DorteLor
                 {
                     if(!string.IsNullOrEmpty(CookieManager.Instance.GetCookie(Settings.Environment)))
                     {
-                        string[] cookies = CookieManager.Instance.GetCookie(Settings.Environment).ToString().Split(";");
+                        string[] cookies = CookieManager.Instance.GetCookie(Settings.Environment).Split(";");
 
-                        credentials.AuthToken = cookies[0].ToString().Split("=")[1];
+                        credentials.AuthToken = cookies[0].Split("=")[1];
                         if (cookies.Length > 1)
                         {
-                            credentials.SessionID = cookies[1].ToString().Split("=")[1];
+                            credentials.SessionID = cookies[1].Split("=")[1];
                         }
                     }
                 }

@@ -47,7 +47,7 @@ namespace Android.OS
     {
     }
 
-    public enum BuildVersionCodes { Q = 29 }
+    public enum BuildVersionCodes { Kitkat = 19, M = 23, Q = 29 }
 
     public static class Build
     {
