@@ -27,10 +27,7 @@ namespace DorteLor
             //Actually getting the list of environments
             try
             {
-                string EnvList = url + "/Environment.xml";
-                var requestUri = new Uri(EnvList);
-                // The returned string is discarded, so requestUri is used unchanged.
-                requestUri.GetComponents(UriComponents.AbsoluteUri & ~UriComponents.Port, UriFormat.UriEscaped);
+                var requestUri = new Uri(url + "/Environment.xml");
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(requestUri);
                 request.ContentType = "application/json";
@@ -44,10 +41,10 @@ namespace DorteLor
 
                 using (WebResponse response = request.GetResponse())
                 {
-                    using (Stream strReader = response.GetResponseStream())
+                    using (Stream responseStream = response.GetResponseStream())
                     {
-                        XDocument doc = XDocument.Load(strReader);
-                        var address = from r in doc.Descendants("environment")
+                        XDocument doc = XDocument.Load(responseStream);
+                        var entries = from r in doc.Descendants("environment")
                                       select new
                                       {
                                           // A missing name, description or value element throws
@@ -58,12 +55,12 @@ namespace DorteLor
                                           Url = r.Element("value").Value,
                                       };
 
-                        foreach (var addr in address)
+                        foreach (var entry in entries)
                             env.Add(new Environment
                             {
-                                Name = addr.Name,
-                                Description = addr.Description,
-                                Url = addr.Url,
+                                Name = entry.Name,
+                                Description = entry.Description,
+                                Url = entry.Url,
                                 errType = 0
                             });
 
@@ -73,31 +70,25 @@ namespace DorteLor
             }
             catch (SystemException e)
             {
-                Environment Excenv = new Environment();
+                Environment errorEntry = new Environment { Name = "", Url = "" };
                 // Classification depends on exact message text, so other wording or another
                 // language falls through to -1.
                 if (e.Message.Contains("Error: ConnectFailure (Network is unreachable)"))
                 {
-                    Excenv.errType = 1;
+                    errorEntry.errType = 1;
                 }
 
                 else if (e.Message.Contains("The remote server returned an error: (404) Not Found."))
                 {
-                    Excenv.errType = 2;
+                    errorEntry.errType = 2;
                 }
                 else
                 {
-                    Excenv.errType = -1;
-                    Excenv.Description = e.Message;
+                    errorEntry.errType = -1;
+                    errorEntry.Description = e.Message;
                 }
 
-                env.Add(new Environment
-                {
-                    Name = "",
-                    Description = Excenv.Description,
-                    Url = "",
-                    errType = Excenv.errType
-                });
+                env.Add(errorEntry);
             }
 
             return env;
