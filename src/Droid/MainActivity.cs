@@ -13,10 +13,7 @@ using System.IO;
 using Xamarin.Forms;
 using Java.IO;
 using System.Net;
-using System.Web;
 using System.Collections.Specialized;
-using System.Net.Http;
-using static Java.Net.Proxy;
 
 namespace DorteLor.Droid
 {
@@ -27,13 +24,11 @@ namespace DorteLor.Droid
     [Activity(Label = "DorteLor", Icon = "@drawable/appIcon", Theme = "@style/MainTheme", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, LaunchMode = LaunchMode.SingleInstance)]
     public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
-        string FileName;
         static readonly string[] PermissionsStorage =
         {
             Manifest.Permission.ReadExternalStorage,
             Manifest.Permission.WriteExternalStorage
         };
-        HttpClient _client;
         const int RequestStorageId = 0;
         public static Android.Webkit.WebView _mainWebview { get; set; }
         public static string CookieString { get; set; }
@@ -71,25 +66,20 @@ namespace DorteLor.Droid
             System.Uri path = new System.Uri(Settings.LastUsedServer + "/api/Company/Download");
             var parameters = new NameValueCollection();
             parameters.Add("FileName", file);
-            // The collection already holds the original value, so decoding here does not change
-            // what the server receives.
-            file = HttpUtility.UrlDecode(file);
-            // Handed to the request as its user token, so each completion saves under its own
-            // name even when a second download starts before the first one ends.
-            FileName = filename;
-
+            // The file name is handed to the request as its user token, so each completion saves
+            // under its own name even when a second download starts before the first one ends.
             // Below API 23 storage permission is granted at install time, so no runtime check
             // applies.
             if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
-                client.UploadValuesAsync(path, "POST", parameters, FileName);
+                client.UploadValuesAsync(path, "POST", parameters, filename);
                 client.UploadValuesCompleted += new UploadValuesCompletedEventHandler(client_UploadValuesCompleted);
             }
             else
             {
                 if (CheckSelfPermission(Manifest.Permission.WriteExternalStorage) == Permission.Granted)
                 {
-                    client.UploadValuesAsync(path, "POST", parameters, FileName);
+                    client.UploadValuesAsync(path, "POST", parameters, filename);
                     client.UploadValuesCompleted += new UploadValuesCompletedEventHandler(client_UploadValuesCompleted);
                 }
                 else
@@ -119,8 +109,7 @@ namespace DorteLor.Droid
                 {
                     throw new UnauthorizedAccessException("Invalid file name.");
                 }
-                bool exists = System.IO.Directory.Exists(root);
-                if (!exists)
+                if (!System.IO.Directory.Exists(root))
                 {
                     System.IO.Directory.CreateDirectory(root);
                 }
@@ -194,7 +183,7 @@ namespace DorteLor.Droid
                 }
             }
         }
-        protected override async void OnPause()
+        protected override void OnPause()
         {
             base.OnPause();
 

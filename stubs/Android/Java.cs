@@ -34,13 +34,6 @@ namespace Java.IO
     }
 }
 
-namespace Java.Net
-{
-    public class Proxy : Java.Lang.Object
-    {
-    }
-}
-
 namespace Java.Interop
 {
     [AttributeUsage(AttributeTargets.Method)]
