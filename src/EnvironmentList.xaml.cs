@@ -129,9 +129,8 @@ namespace DorteLor
         /// </summary>
         private async void AskServer()
         {
-                string result = await ServerDialog(Navigation);
+                string url = await ServerDialog(Navigation);
 
-                string url = result;
                 // Cancel yields null and an emptied entry yields ""; both leave the page
                 // unchanged.
                 if (url != null && url != "") //If it does have a url

@@ -37,10 +37,9 @@ namespace DorteLor.Droid
         protected async Task Kick()
         { 
             string objuser = JsonConvert.SerializeObject(clientEnvironmentInfo);
-            string baseaddress = Settings.Environment;
             // Settings.Environment must hold an absolute URI; anything else throws here, before
             // the try, and OnHandleIntent drops the kick.
-            using var httpClient = new HttpClient { BaseAddress = new Uri(baseaddress) };
+            using var httpClient = new HttpClient { BaseAddress = new Uri(Settings.Environment) };
             httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             httpClient.Timeout = TimeSpan.FromSeconds(100);
 
@@ -64,9 +63,8 @@ namespace DorteLor.Droid
             {
                 using var response = await httpClient.SendAsync(request);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string getErrMessage = ex.Message;              
             }
         }
     }

@@ -81,9 +81,7 @@ namespace DorteLor
                     Control.Settings.DisplayZoomControls = false;
                 }
 
-                String UserAgentString = Control.Settings.UserAgentString;
-                UserAgentString += " XamarinMobileERP_Android";
-                Control.Settings.UserAgentString = UserAgentString;
+                Control.Settings.UserAgentString += " XamarinMobileERP_Android";
 
 
                 Control.Settings.CacheMode = CacheModes.Default;
