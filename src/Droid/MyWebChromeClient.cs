@@ -17,10 +17,10 @@ namespace DorteLor.Droid
         {
             // Only a number within Int16 range carries the page's back press answer; any other
             // alert gets the web view's own dialog.
-            if (!short.TryParse(message, out short x)) return base.OnJsAlert(view, url, message, result);
+            if (!short.TryParse(message, out short answer)) return base.OnJsAlert(view, url, message, result);
             // Confirm releases the page's blocked alert call before the native handling runs.
             result.Confirm();
-            ((MainActivity)mContext).ProceedBackPressed(x);
+            ((MainActivity)mContext).ProceedBackPressed(answer);
             return true;
         }
     }
